@@ -6,6 +6,7 @@ namespace Jalmevo.Shared.Extensions
 
     using Jalmevo.Shared.Enums;
     using Jalmevo.Zip;
+    using CompressionLevel = Jalmevo.Zip.CompressionLevel;
 
     public static class ByteArrayExtensions
     {
