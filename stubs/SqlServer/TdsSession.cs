@@ -18,7 +18,6 @@ namespace SqlServerStandIn
         private const int DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20, SelectCommand = 0xC1;
 
         private static readonly Regex DeadlockPriority = new Regex(@"^\s*SET\s+DEADLOCK_PRIORITY\s+(-?\d+)\s*;?\s*$", RegexOptions.IgnoreCase);
-        private static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
 
         private readonly TcpClient _client;
         private readonly NetworkStream _stream;
@@ -158,7 +157,7 @@ namespace SqlServerStandIn
             {
                 text = "SET @deadlock_priority = " + deadlockPriority.Groups[1].Value;
             }
-            Execute(text, new MySqlParameter[0], Done, Done);
+            Execute(text, Array.Empty<MySqlParameter>(), Done, Done);
         }
 
         private void RunRpc(byte[] message)
@@ -285,7 +284,7 @@ namespace SqlServerStandIn
                     if (data.Length == 0) return DBNull.Value;
                     if (type == TdsWriter.TypeBitN) return data[0] != 0;
                     if (type == TdsWriter.TypeGuid) return new Guid(data).ToString();
-                    if (type == TdsWriter.TypeDateTimeN) return BaseDate.AddDays(BitConverter.ToInt32(data, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(data, 4) * 10 / 3.0));
+                    if (type == TdsWriter.TypeDateTimeN) return TdsWriter.BaseDate.AddDays(BitConverter.ToInt32(data, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(data, 4) * 10 / 3.0));
                     return data.Length == 8 ? BitConverter.ToInt64(data, 0) : data.Length == 4 ? BitConverter.ToInt32(data, 0) : data.Length == 2 ? BitConverter.ToInt16(data, 0) : data[0];
                 case TdsWriter.TypeNVarChar:
                 case TdsWriter.TypeVarBinary:

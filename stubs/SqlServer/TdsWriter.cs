@@ -13,7 +13,8 @@ namespace SqlServerStandIn
         /// <summary>SQL_Latin1_General_CP1_CI_AS</summary>
         public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
-        private static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
+        /// <summary>Начало отсчёта дней в значениях datetime</summary>
+        public static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
 
         private readonly MemoryStream _buffer = new MemoryStream();
 

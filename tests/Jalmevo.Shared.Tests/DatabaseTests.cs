@@ -49,7 +49,7 @@ END;";
     /// <summary>J2–J5 и подключение J6 через SQL Server stand-in</summary>
     public class DatabaseTests : IClassFixture<DatabaseFixture>
     {
-        private class Query : IDbQuery, IDbQueryNoResultSet
+        private class Query : IDbQuery
         {
             public Query(string command, params DbQueryParameter[] parameters)
             {
@@ -60,35 +60,31 @@ END;";
             public string Command { get; }
             public IEnumerable<DbQueryParameter> Parameters { get; }
             public Action<IDbQueryExecutorResults> Results { get; set; }
-            public int RecordsAffected { get; private set; } = -1;
 
             public void OnCompleted(IDbQueryExecutorResults results) => Results(results);
-
-            public void OnCompleted(int recordsAffected) => RecordsAffected = recordsAffected;
         }
 
         private class Save : IDbQueryNoResultSet
         {
-            private readonly Query _query;
-
             public Save(Guid id, object name, object body)
             {
-                _query = new Query(
-                    "dbo.SaveItem",
+                Parameters = new[]
+                {
                     new DbQueryParameter("@ItemId", SqlDbType.UniqueIdentifier, id),
                     new DbQueryParameter("@Number", SqlDbType.Int, 42),
                     new DbQueryParameter("@Big", SqlDbType.BigInt, 1L << 40),
                     new DbQueryParameter("@Flag", SqlDbType.Bit, true),
                     new DbQueryParameter("@Name", SqlDbType.NVarChar, name),
                     new DbQueryParameter("@Body", SqlDbType.VarBinary, body),
-                    new DbQueryParameter("@Created", SqlDbType.DateTime, new DateTime(2024, 5, 6, 7, 8, 9)));
+                    new DbQueryParameter("@Created", SqlDbType.DateTime, new DateTime(2024, 5, 6, 7, 8, 9))
+                };
             }
 
-            public string Command => _query.Command;
-            public IEnumerable<DbQueryParameter> Parameters => _query.Parameters;
-            public int RecordsAffected => _query.RecordsAffected;
+            public string Command => "dbo.SaveItem";
+            public IEnumerable<DbQueryParameter> Parameters { get; }
+            public int RecordsAffected { get; private set; } = -1;
 
-            public void OnCompleted(int recordsAffected) => _query.OnCompleted(recordsAffected);
+            public void OnCompleted(int recordsAffected) => RecordsAffected = recordsAffected;
         }
 
         private class OtherQuery : IDbQueryBase
