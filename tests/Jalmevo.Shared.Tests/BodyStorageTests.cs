@@ -61,6 +61,7 @@ namespace Jalmevo.Shared.Tests
         {
             public readonly Dictionary<string, byte[]> Bodies = new Dictionary<string, byte[]>();
             public readonly List<string> Log;
+            public bool Fails;
 
             public MemoryStorage(List<string> log)
             {
@@ -77,7 +78,7 @@ namespace Jalmevo.Shared.Tests
             {
                 id = "stored" + Bodies.Count;
                 Bodies[storageItem + "/" + id] = body;
-                return true;
+                return !Fails;
             }
 
             public void DeleteBody(string id, StorageItem storageItem)
@@ -198,6 +199,21 @@ namespace Jalmevo.Shared.Tests
             Assert.Equal(BodyStorageMethod.S3, method);
             Assert.Equal(Body, _s3.Bodies["DocumentBody/" + Encoding.Default.GetString(key)]);
             Assert.Equal(Body, dalc.Read(key, method));
+        }
+
+        [Theory]
+        [InlineData(true, false, BodyStorageMethod.CompressedGzip)]
+        [InlineData(false, false, BodyStorageMethod.Raw)]
+        [InlineData(false, true, BodyStorageMethod.Raw)]
+        public void FailedExternalStoreKeepsTheBodyInline(bool compress, bool s3, BodyStorageMethod expected)
+        {
+            _folder.Fails = _s3.Fails = true;
+            var dalc = new DocumentDalc { ExternalFolder = !s3, S3 = s3, UseCompression = compress };
+
+            var stored = dalc.Write(Body, out var method);
+
+            Assert.Equal(expected, method);
+            Assert.Equal(Body, dalc.Read(stored, method));
         }
 
         [Fact]

@@ -230,12 +230,12 @@ namespace Jalmevo.Shared.ConnectionScope
                 {
                     case BodyStorageMethod.S3:
                     {
-                        methodUsed = repositoryMethod.Value;
                         if (!((IExternalStorageDalc)S3Container).SetBody(body, out var key, StorageItem))
                         {
                             return body;
                         }
 
+                        methodUsed = repositoryMethod.Value;
                         return System.Text.Encoding.Default.GetBytes(key);
                     }
                     case BodyStorageMethod.ExternalFolder:
@@ -252,6 +252,7 @@ namespace Jalmevo.Shared.ConnectionScope
 
                         if (!((IExternalStorageDalc)ExternalFolderContainer).SetBody(body, out var key, StorageItem))
                         {
+                            methodUsed = methodUsed == BodyStorageMethod.ExternalFolder ? BodyStorageMethod.Raw : BodyStorageMethod.CompressedGzip;
                             return body;
                         }
 
