@@ -126,21 +126,21 @@ namespace Jalmevo.Shared.ConnectionScope
                 case BodyStorageMethod.S3:
                     {
                         var key = System.Text.Encoding.Default.GetString(body);
-                        return ((IExternalStorageDalc)S3Container).GetBody(key, StorageItem);
+                        return S3Container.GetBody(key, StorageItem);
                     }
 
                 case BodyStorageMethod.ExternalFolder:
-                    return ((IExternalStorageDalc)ExternalFolderContainer).GetBody(System.Text.Encoding.Default.GetString(body), StorageItem);
+                    return ExternalFolderContainer.GetBody(System.Text.Encoding.Default.GetString(body), StorageItem);
 
                 case BodyStorageMethod.ExternalFolderCompressedGzip:
                 {
-                    var preBody = ((IExternalStorageDalc)ExternalFolderContainer).GetBody(System.Text.Encoding.Default.GetString(body), StorageItem);
+                    var preBody = ExternalFolderContainer.GetBody(System.Text.Encoding.Default.GetString(body), StorageItem);
                     return !preBody.IsGZipped() ? preBody : preBody.DecompressGZip();
                 }
 
                 case BodyStorageMethod.ExternalFolderCompressedZip:
                 {
-                    var preBody = ((IExternalStorageDalc)ExternalFolderContainer).GetBody(System.Text.Encoding.Default.GetString(body), StorageItem);
+                    var preBody = ExternalFolderContainer.GetBody(System.Text.Encoding.Default.GetString(body), StorageItem);
                     return !preBody.IsZipped() ? preBody : preBody.DecompressZip();
                 }
             }
@@ -230,7 +230,7 @@ namespace Jalmevo.Shared.ConnectionScope
                 {
                     case BodyStorageMethod.S3:
                     {
-                        if (!((IExternalStorageDalc)S3Container).SetBody(body, out var key, StorageItem))
+                        if (!S3Container.SetBody(body, out var key, StorageItem))
                         {
                             return body;
                         }
@@ -250,7 +250,7 @@ namespace Jalmevo.Shared.ConnectionScope
                             methodUsed = BodyStorageMethod.ExternalFolder;
                         }
 
-                        if (!((IExternalStorageDalc)ExternalFolderContainer).SetBody(body, out var key, StorageItem))
+                        if (!ExternalFolderContainer.SetBody(body, out var key, StorageItem))
                         {
                             methodUsed = methodUsed == BodyStorageMethod.ExternalFolder ? BodyStorageMethod.Raw : BodyStorageMethod.CompressedGzip;
                             return body;
