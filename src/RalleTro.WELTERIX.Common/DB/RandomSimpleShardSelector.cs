@@ -20,9 +20,7 @@ namespace Jalmevo.Shared.ConnectionScope
 
             Generator.GetBytes(data);
 
-            int last = (BitConverter.ToInt32(data, 0) & int.MaxValue) % Count + 1;
-
-            return last;
+            return (BitConverter.ToInt32(data, 0) & int.MaxValue) % Count + 1;
         }
     }
 }
