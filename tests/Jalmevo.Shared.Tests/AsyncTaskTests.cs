@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Jalmevo.Shared.Tests
 {
-    /// <summary>J9: фабрики обработчиков; J10: отправка задач с повторами</summary>
+    /// <summary>Фабрики обработчиков; отправка задач с повторами</summary>
     public class AsyncTaskTests
     {
         private class Context

@@ -54,7 +54,7 @@ namespace Jalmevo.Shared.Tests
         };
     }
 
-    /// <summary>J6 без базы: способы хранения тел, внешние хранилища из локатора, удаление</summary>
+    /// <summary>BaseDALC без базы: способы хранения тел, внешние хранилища из локатора, удаление</summary>
     public class BodyStorageTests : IDisposable
     {
         private class MemoryStorage : IS3Dalc, IExternalFolderDalc

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Jalmevo.Shared.Tests
 {
-    /// <summary>J7: сжатие и распознавание архивов</summary>
+    /// <summary>Сжатие и распознавание архивов</summary>
     public class CompressionTests
     {
         private static readonly byte[] Data = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("Тело документа. ", 200)));

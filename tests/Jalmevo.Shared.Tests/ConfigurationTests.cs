@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Jalmevo.Shared.Tests
 {
-    /// <summary>J1: строки подключения из App.config тестового хоста</summary>
+    /// <summary>Строки подключения из App.config тестового хоста</summary>
     public class ConfigurationTests
     {
         [Fact]

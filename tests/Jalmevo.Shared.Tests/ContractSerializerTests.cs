@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Jalmevo.Shared.Tests
 {
-    /// <summary>J8: сериализаторы контрактов</summary>
+    /// <summary>Сериализаторы контрактов</summary>
     public class ContractSerializerTests
     {
         [DataContract]

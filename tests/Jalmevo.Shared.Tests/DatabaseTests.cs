@@ -46,7 +46,7 @@ END;";
         }
     }
 
-    /// <summary>J2–J5 и подключение J6 через SQL Server stand-in</summary>
+    /// <summary>Области подключения, приоритет взаимоблокировок, объекты запросов и подключение DALC через SQL Server stand-in</summary>
     public class DatabaseTests : IClassFixture<DatabaseFixture>
     {
         private class Query : IDbQuery

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Jalmevo.Shared.Tests
 {
-    /// <summary>J11: выбор шарда; J12: значения SQL; J13: служебные коллекции</summary>
+    /// <summary>Выбор шарда; значения SQL; служебные коллекции</summary>
     public class UtilityTests
     {
         [Fact]
